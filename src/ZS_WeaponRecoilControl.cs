@@ -1,0 +1,3 @@
+public class ZS_WeaponRecoilControl : ZS_WeaponPart
+{
+}
