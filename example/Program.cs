@@ -3,8 +3,9 @@
 using System;
 using UnityEngine;
 
-public class ZS_ExamplePrinter : ZS_IOnShotGun, ZS_IOnGunReloadStarted, ZS_IOnGunReloadEnded
+public class ZS_ExamplePrinter : ZS_IOnShotGun, ZS_IOnGunReloadStarted, ZS_IOnGunReloadEnded, ZS_IOnPlayerDoDamageToZombie
 {
+    public void OnPlayerDoDamageToZombie(ZS_ConnectedPlayerObject player, ZS_ZombieController zombie, ZS_Health targetHealth, float damage, float healthFrom, float healthTo, EDamageType damageType, OnHealthChangeInfo info) => Console.WriteLine($"  {Time.time:F2}s hit: {damage} damage, zombie health {healthFrom} -> {healthTo}");
     public void OnShotGun(ZS_WeaponBase weapon) => Console.WriteLine($"  {Time.time:F2}s shot: ammo {weapon.Magazine.CurrentAmmo}/{weapon.Magazine.StoredAmmo}");
     public void OnGunReloadStarted(ZS_WeaponBase weapon) => Console.WriteLine($"  {Time.time:F2}s reload started ({weapon.Magazine.ReloadTimes()} s)");
     public void OnGunReloadEnded(ZS_WeaponBase weapon) => Console.WriteLine($"  {Time.time:F2}s reload ended: ammo {weapon.Magazine.CurrentAmmo}/{weapon.Magazine.StoredAmmo}");
@@ -21,6 +22,7 @@ public static class Program
         weapon.GunShotCallbacks.Register(printer);
         weapon.GunReloadStartedCallbacks.Register(printer);
         weapon.GunReloadEndedCallbacks.Register(printer);
+        GlobalCallbackSystem.RegisterCallback<ZS_IOnPlayerDoDamageToZombie>(printer);
         ((ZS_Skill_IncreaseHelper)ZS_ExampleScene.Field(scene.Manager, "skillRewardForZombieKills").GetValue(scene.Manager)).SetSkillValue(me, 0.5f);
 
         Console.WriteLine($"{weapon.name} spawned from {weapon.OrigPrefab.name}, level {weapon.CurrentLevel}, next upgrade {weapon.UpgradeCost()}");
