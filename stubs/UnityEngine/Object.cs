@@ -161,8 +161,7 @@ namespace UnityEngine
         // One frame: moves Time.time on by the scaled step and runs Update on every enabled behaviour.
         public static void Frame(float deltaTime)
         {
-            Time.deltaTime = deltaTime * Time.timeScale;
-            Time.time += Time.deltaTime;
+            Time.time += deltaTime * Time.timeScale;
             foreach (var go in objects.ToArray())
             {
                 foreach (var component in go.components.ToArray())
