@@ -1016,7 +1016,7 @@ public class ZS_WeaponBase : ZS_Holdableitem, ZS_IWeaponBase,
         private Material Mat(int level, ZS_WeaponBase weapon)
         {
             // Each call clones tier1's material, so every level change makes a new Material
-            // instance per tier entry.
+            // instance per tier entry; the one it replaces is destroyed.
             var newTier = UnityEngine.Object.Instantiate(tier1.Object);
             // applyColourTints and tierColourTints are indexed by level, so both need an entry for
             // every level the weapon can reach.
@@ -1043,6 +1043,7 @@ public class ZS_WeaponBase : ZS_Holdableitem, ZS_IWeaponBase,
             // new blend always starts from a fully applied tier and never stacks.
             if (nextMaterial != null)
             {
+                UnityEngine.Object.Destroy(currentMaterial);
                 currentMaterial = nextMaterial;
                 SetMaterial(currentMaterial);
             }
@@ -1074,6 +1075,7 @@ public class ZS_WeaponBase : ZS_Holdableitem, ZS_IWeaponBase,
                 if (percentage >= 1f)
                 {
                     SetMaterial(nextMaterial);
+                    UnityEngine.Object.Destroy(currentMaterial);
                     currentMaterial = nextMaterial;
                     nextMaterial = null;
                 }

@@ -311,6 +311,10 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			// area, and a shared boundary goes to the earlier area.
 			if (num5 <= num4 && num4 <= num6)
 			{
+				if (flag)
+				{
+					emptyList.OnExit();
+				}
 				return zs_SpawnArea2.GetPosition();
 			}
 			num5 = num6;

@@ -89,6 +89,13 @@ public class ZombieManagerTests
             Assert.False(weightless.IsWithin(ZS_ZombieManagerServer.GetRandomPositon(new() { weightless, far }, 2, 0f)));
         }
         Assert.Equal(ZS_Vector3.zero, ZS_ZombieManagerServer.GetRandomPositon(new(), 0, 60f));
+        var pooled = new Zero_SharedCSSharpCode.CachedValue_Lists<ZS_SpawnArea>();
+        pooled.OnEnter(0);
+        var list = pooled.List;
+        pooled.OnExit();
+        ZS_ZombieManagerServer.GetRandomPositon(areas, 3, 60f);
+        pooled.OnEnter(0);
+        Assert.Same(list, pooled.List);
     }
 
     [Fact]

@@ -30,6 +30,11 @@ namespace UnityEngine
         protected virtual void OnCloned()
         {
         }
+
+        // Nothing here holds engine memory, so destroying only lets the object go.
+        public static void Destroy(Object obj)
+        {
+        }
     }
 
     public class GameObject : Object
