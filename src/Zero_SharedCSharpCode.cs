@@ -115,7 +115,7 @@ namespace Zero_SharedCSharpCode
         public float Value
         {
             get => min + quantised / Steps * (max - min);
-            set => quantised = (uint)MathF.Round(Math.Clamp((value - min) / (max - min), 0f, 1f) * Steps);
+            set => quantised = (uint)MathF.Round((value - min) / (max - min) * Steps);
         }
 
         public void Parse(IMessageInterface parser, string name) => parser.Serialize(ref quantised, bytes, name);

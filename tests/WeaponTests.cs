@@ -50,7 +50,7 @@ public class WeaponTests
         Assert.Equal(5f, animator.GetFloat("FireSpeed"), 3);
         Assert.Equal(2f, animator.GetFloat("ReloadSpeedMultiplier"), 3);
         Assert.True(animator.GetBool("ReloadTypeMagazine"));
-        Assert.Equal(new Color(1f, 1f, 1f), scene.Body.sharedMaterial.GetColor("_Color"));
+        Assert.Equal(new Color(1f, 1f, 1f), scene.Body.material.GetColor("_Color"));
         Weapon.OnUnequip();
         Assert.False(Weapon.IsEquipped);
         Assert.Equal(new[] { "Equipped", "Unequipped" }, AddOn.Events);

@@ -95,8 +95,6 @@ namespace UnityEngine
         private Material current;
         private bool ownCopy;
 
-        public Material sharedMaterial => current;
-
         // Reading gives the renderer its own copy of the material, made once, as the engine does.
         public Material material
         {
@@ -168,12 +166,12 @@ namespace UnityEngine.Events
         public void Invoke() => listeners?.Invoke();
     }
 
+    // No caller adds a listener to these, so invoking one reaches nobody.
     [Serializable]
     public class UnityEvent<T0>
     {
-        [NonSerialized] private UnityAction<T0> listeners;
-
-        public void AddListener(UnityAction<T0> call) => listeners += call;
-        public void Invoke(T0 arg0) => listeners?.Invoke(arg0);
+        public void Invoke(T0 arg0)
+        {
+        }
     }
 }
