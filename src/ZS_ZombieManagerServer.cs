@@ -195,7 +195,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			// is enabled and can fit a zombie of this size and height.
 			if (zs_SpawnArea.FloorIndex == levelFloorIndex && zs_SpawnArea.CanSpawn(wave) && zs_SpawnArea.Enabled && zs_SpawnArea.CanFit(size, height))
 			{
-				bool flag = false;
+				bool playerInside = false;
 				if (checkForWithin)
 				{
 					ZS_PlayerControl[] player = SingletonBase<ZS_PlayerManagerClient>.Instance.Player;
@@ -204,11 +204,11 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 						Vector3 position = zs_PlayerControl.transform.position;
 						if (zs_SpawnArea.IsWithin(position))
 						{
-							flag = true;
+							playerInside = true;
 							break;
 						}
 					}
-					if (flag)
+					if (playerInside)
 					{
 						continue;
 					}
@@ -227,19 +227,19 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 
 	public static ZS_Vector3 GetRandomPositon(List<ZS_SpawnArea> areas, int areasCount, float maxSpawningArea)
 	{
-		CachedValue_Lists<ZS_SpawnArea> emptyList = default(CachedValue_Lists<ZS_SpawnArea>);
-		bool flag = false;
+		CachedValue_Lists<ZS_SpawnArea> nearestAreas = default(CachedValue_Lists<ZS_SpawnArea>);
+		bool trimmed = false;
 		// A maxSpawningArea of zero or less skips the nearest-first trimming, and every candidate
 		// area stays in the weighted draw.
 		if (maxSpawningArea > 0f)
 		{
-			CachedValue_Lists<KeyValuePair<ZS_SpawnArea, float>> emptyList2 = default(CachedValue_Lists<KeyValuePair<ZS_SpawnArea, float>>);
-			emptyList2.OnEnter(areasCount);
+			CachedValue_Lists<KeyValuePair<ZS_SpawnArea, float>> areaDistances = default(CachedValue_Lists<KeyValuePair<ZS_SpawnArea, float>>);
+			areaDistances.OnEnter(areasCount);
 			for (int i = 0; i < areasCount; i++)
 			{
 				// Every entry starts at float.MaxValue, so an area keeps that distance when no
 				// living player is found, and such areas sort last.
-				emptyList2.Add(new KeyValuePair<ZS_SpawnArea, float>(areas[i], float.MaxValue));
+				areaDistances.Add(new KeyValuePair<ZS_SpawnArea, float>(areas[i], float.MaxValue));
 			}
 			foreach (ZS_PlayerControl zs_PlayerControl in SingletonBase<ZS_PlayerManagerClient>.Instance.Player)
 			{
@@ -253,10 +253,10 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 						{
 							// Squared distance is enough for ordering, so no square root is taken.
 							float sqrMagnitude = (areas[j].transform.position - position).sqrMagnitude;
-							KeyValuePair<ZS_SpawnArea, float> keyValuePair = emptyList2[j];
-							if (keyValuePair.Value > sqrMagnitude)
+							KeyValuePair<ZS_SpawnArea, float> nearest = areaDistances[j];
+							if (nearest.Value > sqrMagnitude)
 							{
-								emptyList2[j] = new KeyValuePair<ZS_SpawnArea, float>(keyValuePair.Key, sqrMagnitude);
+								areaDistances[j] = new KeyValuePair<ZS_SpawnArea, float>(nearest.Key, sqrMagnitude);
 							}
 						}
 					}
@@ -265,66 +265,67 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			// Sorting by each area's squared distance to its nearest living player, ascending,
 			// puts the closest areas first, so the area cap below keeps the areas nearest to
 			// players.
-			QuickSort.Sort<KeyValuePair<ZS_SpawnArea, float>>(emptyList2.List, 0, areasCount - 1, ZS_ZombieManagerServer.QuickSortGetter.s);
-			emptyList.OnEnter(0);
-			flag = true;
-			float num = 0f;
-			int k;
-			for (k = 0; k < areasCount; k++)
+			QuickSort.Sort<KeyValuePair<ZS_SpawnArea, float>>(areaDistances.List, 0, areasCount - 1, ZS_ZombieManagerServer.QuickSortGetter.s);
+			nearestAreas.OnEnter(0);
+			trimmed = true;
+			float totalArea = 0f;
+			int keptCount;
+			for (keptCount = 0; keptCount < areasCount; keptCount++)
 			{
-				KeyValuePair<ZS_SpawnArea, float> keyValuePair2 = emptyList2[k];
-				float area = keyValuePair2.Key.Area;
-				float num2 = num + area;
-				if (num2 > maxSpawningArea)
+				KeyValuePair<ZS_SpawnArea, float> entry = areaDistances[keptCount];
+				float area = entry.Key.Area;
+				float newTotal = totalArea + area;
+				if (newTotal > maxSpawningArea)
 				{
 					// The area whose size first pushes the running total past maxSpawningArea is
-					// still kept, because k is bumped before leaving. With areas of 40, 30 and 50
-					// and a limit of 60, the first two are kept (70 > 60); the third is dropped.
-					k++;
+					// still kept, because keptCount is bumped before leaving. With areas of 40, 30
+					// and 50 and a limit of 60, the first two are kept (70 > 60); the third is
+					// dropped.
+					keptCount++;
 					break;
 				}
-				num = num2;
+				totalArea = newTotal;
 			}
-			for (int l = 0; l < k; l++)
+			for (int i = 0; i < keptCount; i++)
 			{
-				emptyList.Add(emptyList2[l].Key);
+				nearestAreas.Add(areaDistances[i].Key);
 			}
-			emptyList2.OnExit();
-			areas = emptyList.List;
-			areasCount = k;
+			areaDistances.OnExit();
+			areas = nearestAreas.List;
+			areasCount = keptCount;
 		}
 		// Each area's weight is Area times WeightMultiplier. With weights 10 and 30, a roll in [0,
 		// 40] picks the first area for 0 to 10 and the second for values above 10 up to 40.
-		float num3 = 0f;
-		for (int m = 0; m < areasCount; m++)
+		float totalWeight = 0f;
+		for (int i = 0; i < areasCount; i++)
 		{
-			ZS_SpawnArea zs_SpawnArea = areas[m];
-			num3 += zs_SpawnArea.Area * zs_SpawnArea.WeightMultiplier;
+			ZS_SpawnArea spawnArea = areas[i];
+			totalWeight += spawnArea.Area * spawnArea.WeightMultiplier;
 		}
-		float num4 = RandWrapper.Random(0f, num3);
-		float num5 = 0f;
-		for (int n = 0; n < areasCount; n++)
+		float roll = RandWrapper.Random(0f, totalWeight);
+		float rangeStart = 0f;
+		for (int i = 0; i < areasCount; i++)
 		{
-			ZS_SpawnArea zs_SpawnArea2 = areas[n];
-			float num6 = num5 + zs_SpawnArea2.Area * zs_SpawnArea2.WeightMultiplier;
+			ZS_SpawnArea spawnArea = areas[i];
+			float rangeEnd = rangeStart + spawnArea.Area * spawnArea.WeightMultiplier;
 			// Both bounds are inclusive, so a roll equal to the total still lands in the last
 			// area, and a shared boundary goes to the earlier area.
-			if (num5 <= num4 && num4 <= num6)
+			if (rangeStart <= roll && roll <= rangeEnd)
 			{
-				if (flag)
+				if (trimmed)
 				{
-					emptyList.OnExit();
+					nearestAreas.OnExit();
 				}
-				return zs_SpawnArea2.GetPosition();
+				return spawnArea.GetPosition();
 			}
-			num5 = num6;
+			rangeStart = rangeEnd;
 		}
 		ZS_Vector3 result;
 		// This fallback is reached only when no area matched the roll, for example when every
 		// weight is zero or there are no areas at all. With no areas it returns the zero vector.
 		if (areasCount > 0)
 		{
-			DebugWrapper.LogException(string.Format("Failed to return a valid position, this shouldn't happen. Info provided, totalArea={0}, areasCount={1}", num3, areasCount), DebugWrapper.ErrorSeverity.Error);
+			DebugWrapper.LogException(string.Format("Failed to return a valid position, this shouldn't happen. Info provided, totalArea={0}, areasCount={1}", totalWeight, areasCount), DebugWrapper.ErrorSeverity.Error);
 			result = areas[0].GetPosition();
 		}
 		else
@@ -334,9 +335,9 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 		}
 		// The pooled list is only entered when the trimming branch ran, so it is only exited in
 		// that case.
-		if (flag)
+		if (trimmed)
 		{
-			emptyList.OnExit();
+			nearestAreas.OnExit();
 		}
 		return result;
 	}
@@ -350,29 +351,29 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			return;
 		}
 		EZombieType zombieType = zombie.ZombieType;
-		ZS_WaveSystemServer instance = SingletonBase<ZS_WaveSystemServer>.Instance;
-		ZS_ResourceCash cashWorth = instance.GetCashWorth(zombieType);
-		ZS_Score scoreWorth = instance.GetScoreWorth(zombieType);
+		ZS_WaveSystemServer waveSystem = SingletonBase<ZS_WaveSystemServer>.Instance;
+		ZS_ResourceCash cashWorth = waveSystem.GetCashWorth(zombieType);
+		ZS_Score scoreWorth = waveSystem.GetScoreWorth(zombieType);
 		// When no player object is given, the skill bonus is looked up for an invalid identity.
 		PlayerIdentity identity = PlayerIdentity.kInvalidPlayerIdentity;
 		if (player != null)
 		{
 			identity = player.PlayerIdentity;
 		}
-		float num = this.skillIncreaseCashFromZombies.Value(identity);
+		float skillMultiplier = this.skillIncreaseCashFromZombies.Value(identity);
 		ZS_Difficulty difficulty = SingletonBase<ZS_LevelInformationObject>.Instance.GetDifficulty();
 		float cashMultiplier = difficulty.CashMultiplier;
 		float scoreMultiplier = difficulty.ScoreMultiplier;
-		float num2 = healthFrom - healthTo;
+		float damageDealt = healthFrom - healthTo;
 		float maxHealth = zombie.Health.MaxHealth;
 		// The reward is scaled by the fraction of max health removed by this hit. For example,
 		// with a cash worth of 10, multipliers of 1 and 25 damage on 100 max health, the payout is
 		// 10 × 0.25 × 2 = 5. Bringing a zombie from full health to zero therefore pays twice its
 		// listed worth.
-		float num3 = num2 / maxHealth;
-		ZS_GameManagerClient instance2 = SingletonBase<ZS_GameManagerClient>.Instance;
-		instance2.CashAdd(player, cashWorth * (cashMultiplier * num3 * num) * 2f, info.attackType, info.distribute);
-		instance2.ScoreAdd(player, scoreWorth * (scoreMultiplier * num3 * num) * 2f, info.attackType, info.distribute);
+		float healthFraction = damageDealt / maxHealth;
+		ZS_GameManagerClient gameManager = SingletonBase<ZS_GameManagerClient>.Instance;
+		gameManager.CashAdd(player, cashWorth * (cashMultiplier * healthFraction * skillMultiplier) * 2f, info.attackType, info.distribute);
+		gameManager.ScoreAdd(player, scoreWorth * (scoreMultiplier * healthFraction * skillMultiplier) * 2f, info.attackType, info.distribute);
 	}
 
 	void ZS_IOnZombieDied.OnZombieDied(ZS_ZombieController zombie, DeathCircumstance death)
@@ -403,10 +404,10 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 				ZS_GameManagerClient.ConnectedPlayer connectedPlayer = connectedPlayers[j];
 				// The kill bonus goes to every connected player whose skill value is positive, not
 				// just to the killer. It uses the same doubling as the damage rewards.
-				float num = this.skillRewardForZombieKills.Value(connectedPlayer.connectedPlayer.identity);
-				if (num > 0f)
+				float killReward = this.skillRewardForZombieKills.Value(connectedPlayer.connectedPlayer.identity);
+				if (killReward > 0f)
 				{
-					SingletonBase<ZS_GameManagerClient>.Instance.CashAdd(connectedPlayer.connectedPlayer.player, cashWorth * num * 2f, EAttackType.Direct, false);
+					SingletonBase<ZS_GameManagerClient>.Instance.CashAdd(connectedPlayer.connectedPlayer.player, cashWorth * killReward * 2f, EAttackType.Direct, false);
 				}
 			}
 		}
@@ -472,8 +473,8 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			{
 				ZS_ZombieManagerServer.MassZombieMovementMessage instance = ObjectPoolingSystem.GetInstance<ZS_ZombieManagerServer.MassZombieMovementMessage>();
 				instance.Clear();
-				int num = Mathf.Min(i + 10, count);
-				for (int j = i; j < num; j++)
+				int batchEnd = Mathf.Min(i + 10, count);
+				for (int j = i; j < batchEnd; j++)
 				{
 					ZS_AIMonoBehaviourZombieManagerNetworked zs_AIMonoBehaviourZombieManagerNetworked = this.networkedZombies[j];
 					ZS_CharacterControl characterControl = zs_AIMonoBehaviourZombieManagerNetworked.CharacterControl;
@@ -573,34 +574,34 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 		protected override void OnParse(IMessageInterface parser)
 		{
 			base.OnParse(parser);
-			int num = 0;
+			int count = 0;
 			if (parser.IsWriting)
 			{
-				num = this.subMessages.Count;
+				count = this.subMessages.Count;
 				// The count is capped at 255 on write, and only that many entries are serialized.
 				// This matches the read-side limit and the list's starting capacity.
-				if (num > 255)
+				if (count > 255)
 				{
-					DebugWrapper.LogException(string.Format("We are trying to sync {0} zombies, this isn't right", num), DebugWrapper.ErrorSeverity.Error);
-					num = 255;
+					DebugWrapper.LogException(string.Format("We are trying to sync {0} zombies, this isn't right", count), DebugWrapper.ErrorSeverity.Error);
+					count = 255;
 				}
 			}
-			parser.Serialize(ref num, "count");
+			parser.Serialize(ref count, "count");
 			if (parser.IsReading)
 			{
 				this.subMessages.Clear();
 				// An out-of-range count leaves the list empty and stops parsing. No entries are
 				// read in that case.
-				if (num < 0 || num > 255)
+				if (count < 0 || count > 255)
 				{
-					DebugWrapper.LogException(string.Format("Received a count of {0} zombies, this isn't right", num), DebugWrapper.ErrorSeverity.Error);
+					DebugWrapper.LogException(string.Format("Received a count of {0} zombies, this isn't right", count), DebugWrapper.ErrorSeverity.Error);
 					return;
 				}
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < count; i++)
 				{
 					this.subMessages.Add(ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage.GetSubMessage());
 				}
-				for (int j = 0; j < num; j++)
+				for (int j = 0; j < count; j++)
 				{
 					ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage subMessage = this.subMessages[j];
 					// SubMessage is a struct, so the parsed copy must be stored back into the list
@@ -612,7 +613,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			}
 			// On write, entries are parsed straight from the list. Writing does not change them,
 			// so no store-back is needed.
-			for (int k = 0; k < num; k++)
+			for (int k = 0; k < count; k++)
 			{
 				this.subMessages[k].Parse(parser);
 			}
