@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Zero_SharedCSSharpCode;
 using Zero_SharedCSharpCode;
@@ -44,7 +42,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 		get
 		{
 			// The logic runs when offline or when this machine is the host.
-			return !ZS_ZombieManagerServer.IsConnected || ZS_ZombieManagerServer.IsHost;
+			return !IsConnected || IsHost;
 		}
 	}
 
@@ -88,8 +86,8 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 				Debug.Log(string.Format("Zombie type of {0} has no actual zombie models", key));
 			}
 		}
-		this.NetworkedComponent.NetworkTickCurrentUpdateRegister(new UnityEngine.Events.UnityAction(this.CurrentUpdate));
-		this.NetworkedComponent.Register<ZS_ZombieManagerServer.MassZombieMovementMessage>(EInstancedGameMessages.MassZombieMovementMessage, new UnityEngine.Events.UnityAction<ZS_ZombieManagerServer.MassZombieMovementMessage>(this.OnMessage));
+		this.NetworkedComponent.NetworkTickCurrentUpdateRegister(this.CurrentUpdate);
+		this.NetworkedComponent.Register<MassZombieMovementMessage>(EInstancedGameMessages.MassZombieMovementMessage, this.OnMessage);
 	}
 
 	protected override void OnEnable()
@@ -110,7 +108,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 	{
 		// The spawn parameters are kept so that players joining later can be sent the same setup
 		// through SyncGivenPlayer.
-		this.zombies.Add(new ZS_ZombieManagerServer.ZombieSpawn
+		this.zombies.Add(new ZombieSpawn
 		{
 			zombie = zombie,
 			baseHealth = baseHealth,
@@ -169,8 +167,8 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 		{
 			// One model of the requested type is chosen at random. The host's ID is assigned only
 			// when the model has a valid networked prefab ID.
-			ZS_ZombieController random = RandWrapper.Random<ZS_ZombieController>(list);
-			ZS_ZombieController zs_ZombieController = ZS_GlobalPoolingSystem.SpawnPrefab<ZS_ZombieController>(random, null, true);
+			ZS_ZombieController random = RandWrapper.Random(list);
+			ZS_ZombieController zs_ZombieController = ZS_GlobalPoolingSystem.SpawnPrefab(random, null, true);
 			NetworkedPrefabID prefabID = ZS_MultiplayerPrefabContainer.GetPrefabID(random);
 			if (prefabID.IsValid())
 			{
@@ -198,8 +196,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 				bool playerInside = false;
 				if (checkForWithin)
 				{
-					ZS_PlayerControl[] player = SingletonBase<ZS_PlayerManagerClient>.Instance.Player;
-					foreach (ZS_PlayerControl zs_PlayerControl in player)
+					foreach (ZS_PlayerControl zs_PlayerControl in SingletonBase<ZS_PlayerManagerClient>.Instance.Player)
 					{
 						Vector3 position = zs_PlayerControl.transform.position;
 						if (zs_SpawnArea.IsWithin(position))
@@ -222,7 +219,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 		{
 			return this.GetRandomPosition(wave, height, maxSpawningArea, size, false);
 		}
-		return ZS_ZombieManagerServer.GetRandomPositon(this.tempSpawnAreaCollection, this.tempSpawnAreaCollection.Count, maxSpawningArea);
+		return GetRandomPositon(this.tempSpawnAreaCollection, this.tempSpawnAreaCollection.Count, maxSpawningArea);
 	}
 
 	public static ZS_Vector3 GetRandomPositon(List<ZS_SpawnArea> areas, int areasCount, float maxSpawningArea)
@@ -243,10 +240,10 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			}
 			foreach (ZS_PlayerControl zs_PlayerControl in SingletonBase<ZS_PlayerManagerClient>.Instance.Player)
 			{
-				if (!(zs_PlayerControl == null))
+				if (zs_PlayerControl != null)
 				{
 					ZS_Health health = zs_PlayerControl.Health;
-					if (!(health == null) && !health.IsDead)
+					if (health != null && !health.IsDead)
 					{
 						Vector3 position = zs_PlayerControl.transform.position;
 						for (int j = 0; j < areasCount; j++)
@@ -265,15 +262,14 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			// Sorting by each area's squared distance to its nearest living player, ascending,
 			// puts the closest areas first, so the area cap below keeps the areas nearest to
 			// players.
-			QuickSort.Sort<KeyValuePair<ZS_SpawnArea, float>>(areaDistances.List, 0, areasCount - 1, ZS_ZombieManagerServer.QuickSortGetter.s);
+			QuickSort.Sort(areaDistances.List, 0, areasCount - 1, QuickSortGetter.s);
 			nearestAreas.OnEnter(0);
 			trimmed = true;
 			float totalArea = 0f;
 			int keptCount;
 			for (keptCount = 0; keptCount < areasCount; keptCount++)
 			{
-				KeyValuePair<ZS_SpawnArea, float> entry = areaDistances[keptCount];
-				float area = entry.Key.Area;
+				float area = areaDistances[keptCount].Key.Area;
 				float newTotal = totalArea + area;
 				if (newTotal > maxSpawningArea)
 				{
@@ -346,7 +342,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 	{
 		// Rewards are given only on the host, or when offline, and only for zombies flagged as
 		// rewardable.
-		if (!zombie.CanBeRewarded || !ZS_ZombieManagerServer.ShouldExecute)
+		if (!zombie.CanBeRewarded || !ShouldExecute)
 		{
 			return;
 		}
@@ -378,7 +374,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 
 	void ZS_IOnZombieDied.OnZombieDied(ZS_ZombieController zombie, DeathCircumstance death)
 	{
-		if (ZS_ZombieManagerServer.ShouldExecute)
+		if (ShouldExecute)
 		{
 			// Only the first record for this zombie is removed.
 			for (int i = 0; i < this.zombies.Count; i++)
@@ -441,7 +437,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 	{
 		for (int i = 0; i < this.zombies.Count; i++)
 		{
-			ZS_ZombieManagerServer.ZombieSpawn zombieSpawn = this.zombies[i];
+			ZombieSpawn zombieSpawn = this.zombies[i];
 			ZS_ZombieController zombie = zombieSpawn.zombie;
 			// Each living tracked zombie is re-sent to just this player, at its current position,
 			// with its original spawn parameters.
@@ -471,7 +467,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			// networked zombies give three messages holding 10, 10 and 5.
 			for (int i = 0; i < count; i += 10)
 			{
-				ZS_ZombieManagerServer.MassZombieMovementMessage instance = ObjectPoolingSystem.GetInstance<ZS_ZombieManagerServer.MassZombieMovementMessage>();
+				MassZombieMovementMessage instance = ObjectPoolingSystem.GetInstance<MassZombieMovementMessage>();
 				instance.Clear();
 				int batchEnd = Mathf.Min(i + 10, count);
 				for (int j = i; j < batchEnd; j++)
@@ -497,22 +493,22 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 		}
 	}
 
-	public void OnMessage(ZS_ZombieManagerServer.MassZombieMovementMessage message)
+	public void OnMessage(MassZombieMovementMessage message)
 	{
-		using (List<ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage>.Enumerator enumerator = message.subMessages.GetEnumerator())
+		using (List<MassZombieMovementMessage.SubMessage>.Enumerator enumerator = message.subMessages.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage subMessage = enumerator.Current;
+				MassZombieMovementMessage.SubMessage subMessage = enumerator.Current;
 				ZS_NetworkedMonoBehaviour networkedObject = ZS_NetworkComponentContainer.GetNetworkedObject(subMessage.InstanceID);
 				// Movement for instance IDs with no networked object on this machine is skipped
 				// without logging.
-				if (!(networkedObject == null))
+				if (networkedObject != null)
 				{
 					ZS_AIMonoBehaviourZombieManagerNetworked component = networkedObject.GetComponent<ZS_AIMonoBehaviourZombieManagerNetworked>();
 					if (component == null)
 					{
-						DebugWrapper.LogException("The given object does not contain a behaviour called ZS_AIMonoBehaviourZombieManagerNetworked, " + UnityUtilities.GetFullName<ZS_NetworkedMonoBehaviour>(networkedObject), DebugWrapper.ErrorSeverity.Error);
+						DebugWrapper.LogException("The given object does not contain a behaviour called ZS_AIMonoBehaviourZombieManagerNetworked, " + networkedObject.GetFullName(), DebugWrapper.ErrorSeverity.Error);
 					}
 					else
 					{
@@ -531,7 +527,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 	[HideInInspector]
 	private CachedComponent<ZS_ZombieManagerClient> client;
 
-	private List<ZS_ZombieManagerServer.ZombieSpawn> zombies = new List<ZS_ZombieManagerServer.ZombieSpawn>();
+	private List<ZombieSpawn> zombies = new List<ZombieSpawn>();
 
 	private Dictionary<EZombieType, List<ZS_ZombieController>> zombiePrefabs = new Dictionary<EZombieType, List<ZS_ZombieController>>();
 
@@ -552,7 +548,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			return obj.Value;
 		}
 
-		public static ZS_ZombieManagerServer.QuickSortGetter s = new ZS_ZombieManagerServer.QuickSortGetter();
+		public static QuickSortGetter s = new QuickSortGetter();
 	}
 
 	public class MassZombieMovementMessage : InstancedGameMessage
@@ -568,7 +564,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 
 		public void Add(ZS_InstanceID instanceID, ZS_Vector2 position, float rotation, ZS_Vector2 animationVector)
 		{
-			this.subMessages.Add(ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage.GetSubMessage(instanceID, position, rotation, animationVector));
+			this.subMessages.Add(MassZombieMovementMessage.SubMessage.GetSubMessage(instanceID, position, rotation, animationVector));
 		}
 
 		protected override void OnParse(IMessageInterface parser)
@@ -599,11 +595,11 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 				}
 				for (int i = 0; i < count; i++)
 				{
-					this.subMessages.Add(ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage.GetSubMessage());
+					this.subMessages.Add(MassZombieMovementMessage.SubMessage.GetSubMessage());
 				}
 				for (int j = 0; j < count; j++)
 				{
-					ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage subMessage = this.subMessages[j];
+					MassZombieMovementMessage.SubMessage subMessage = this.subMessages[j];
 					// SubMessage is a struct, so the parsed copy must be stored back into the list
 					// or the read values are lost.
 					subMessage.Parse(parser);
@@ -619,7 +615,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			}
 		}
 
-		public List<ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage> subMessages = new List<ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage>(255);
+		public List<MassZombieMovementMessage.SubMessage> subMessages = new List<MassZombieMovementMessage.SubMessage>(255);
 
 		public struct SubMessage
 		{
@@ -657,8 +653,8 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 				{
 					// Animation values are clamped to [-1, 1] to stay inside the range that the
 					// compressed fields encode.
-					this.animationX.Value = Mathf.Clamp(value.x, -1f, 1f);
-					this.animationY.Value = Mathf.Clamp(value.y, -1f, 1f);
+					this.animationX.Value = Mathf.Clamp(value.x, kMin, kMax);
+					this.animationY.Value = Mathf.Clamp(value.y, kMin, kMax);
 				}
 			}
 
@@ -668,8 +664,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 				this.Position = position;
 				// Rotation is wrapped into [0, 360] to match the range of the compressed rotation
 				// field. For example, -90 becomes 270.
-				rotation = ZS_Utilities.WrapNumber(rotation, 0f, 360f);
-				this.Rotation = rotation;
+				this.Rotation = ZS_Utilities.WrapNumber(rotation, 0f, 360f);
 				this.AnimationVector = animationVector;
 			}
 
@@ -687,20 +682,20 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			/// for rotation and the two animation axes. Both reading and writing rely on these
 			/// matching.
 			/// </summary>
-			public static ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage GetSubMessage()
+			public static MassZombieMovementMessage.SubMessage GetSubMessage()
 			{
-				return new ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage
+				return new MassZombieMovementMessage.SubMessage
 				{
 					position = new CompressedVector2(2),
 					rotation = new CompressedFloatRanged(1, 0f, 360f),
-					animationX = new CompressedFloatRanged(1, -1f, 1f),
-					animationY = new CompressedFloatRanged(1, -1f, 1f)
+					animationX = new CompressedFloatRanged(1, kMin, kMax),
+					animationY = new CompressedFloatRanged(1, kMin, kMax)
 				};
 			}
 
-			public static ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage GetSubMessage(ZS_InstanceID instanceID, ZS_Vector2 position, float rotation, ZS_Vector2 animationVector)
+			public static MassZombieMovementMessage.SubMessage GetSubMessage(ZS_InstanceID instanceID, ZS_Vector2 position, float rotation, ZS_Vector2 animationVector)
 			{
-				ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage subMessage = ZS_ZombieManagerServer.MassZombieMovementMessage.SubMessage.GetSubMessage();
+				MassZombieMovementMessage.SubMessage subMessage = MassZombieMovementMessage.SubMessage.GetSubMessage();
 				subMessage.Set(instanceID, position, rotation, animationVector);
 				return subMessage;
 			}
