@@ -416,19 +416,14 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 				ZS_GlobalStatsManager.IncrementStat(ZS_GlobalStatsManager.EStat.BossKills, 1);
 			}
 			ZS_GlobalStatsManager.IncrementStat(ZS_GlobalStatsManager.EStat.EnemyKills, 1);
-			EZombieType zombieType = zombie.ZombieType;
-			if (zombieType != EZombieType.ZombieSpecialSpitter)
+			switch (zombie.ZombieType)
 			{
-				if (zombieType != EZombieType.ZombieSpecialSoupex)
-				{
-					return;
-				}
-				ZS_GlobalStatsManager.IncrementStat(ZS_GlobalStatsManager.EStat.SoupexKills, 1);
-				return;
-			}
-			else
-			{
-				ZS_GlobalStatsManager.IncrementStat(ZS_GlobalStatsManager.EStat.SpitterKills, 1);
+				case EZombieType.ZombieSpecialSpitter:
+					ZS_GlobalStatsManager.IncrementStat(ZS_GlobalStatsManager.EStat.SpitterKills, 1);
+					break;
+				case EZombieType.ZombieSpecialSoupex:
+					ZS_GlobalStatsManager.IncrementStat(ZS_GlobalStatsManager.EStat.SoupexKills, 1);
+					break;
 			}
 		}
 	}
@@ -495,25 +490,21 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 
 	public void OnMessage(MassZombieMovementMessage message)
 	{
-		using (List<MassZombieMovementMessage.SubMessage>.Enumerator enumerator = message.subMessages.GetEnumerator())
+		foreach (MassZombieMovementMessage.SubMessage subMessage in message.subMessages)
 		{
-			while (enumerator.MoveNext())
+			ZS_NetworkedMonoBehaviour networkedObject = ZS_NetworkComponentContainer.GetNetworkedObject(subMessage.InstanceID);
+			// Movement for instance IDs with no networked object on this machine is skipped
+			// without logging.
+			if (networkedObject != null)
 			{
-				MassZombieMovementMessage.SubMessage subMessage = enumerator.Current;
-				ZS_NetworkedMonoBehaviour networkedObject = ZS_NetworkComponentContainer.GetNetworkedObject(subMessage.InstanceID);
-				// Movement for instance IDs with no networked object on this machine is skipped
-				// without logging.
-				if (networkedObject != null)
+				ZS_AIMonoBehaviourZombieManagerNetworked component = networkedObject.GetComponent<ZS_AIMonoBehaviourZombieManagerNetworked>();
+				if (component == null)
 				{
-					ZS_AIMonoBehaviourZombieManagerNetworked component = networkedObject.GetComponent<ZS_AIMonoBehaviourZombieManagerNetworked>();
-					if (component == null)
-					{
-						DebugWrapper.LogException("The given object does not contain a behaviour called ZS_AIMonoBehaviourZombieManagerNetworked, " + networkedObject.GetFullName(), DebugWrapper.ErrorSeverity.Error);
-					}
-					else
-					{
-						component.OnMessageZombieMovement(subMessage.Position, subMessage.Rotation, subMessage.AnimationVector);
-					}
+					DebugWrapper.LogException("The given object does not contain a behaviour called ZS_AIMonoBehaviourZombieManagerNetworked, " + networkedObject.GetFullName(), DebugWrapper.ErrorSeverity.Error);
+				}
+				else
+				{
+					component.OnMessageZombieMovement(subMessage.Position, subMessage.Rotation, subMessage.AnimationVector);
 				}
 			}
 		}
