@@ -577,18 +577,13 @@ public class ZS_WeaponBase : ZS_Holdableitem, ZS_IWeaponBase,
     {
         get
         {
-            ZS_WeaponBase returnVal = null;
-                // Without a recorded prefab, the instance stands in as its own prefab, so a level
-                // lookup for a scene-placed weapon uses the instance.
-                if (origPrefab == null)
-                {
-                    returnVal = this;
-                }
-                else
-                {
-                    returnVal = origPrefab;
-                }
-            return returnVal;
+            // Without a recorded prefab, the instance stands in as its own prefab, so a level
+            // lookup for a scene-placed weapon uses the instance.
+            if (origPrefab == null)
+            {
+                return this;
+            }
+            return origPrefab;
         }
         set
         {
@@ -600,31 +595,31 @@ public class ZS_WeaponBase : ZS_Holdableitem, ZS_IWeaponBase,
     public bool IsDefaultWeapon
     {
         get
-    {
-                return isDefault;
-            }
-            set
-            {
-                isDefault = value;
-            }
+        {
+            return isDefault;
         }
+        set
+        {
+            isDefault = value;
+        }
+    }
 
-        #region Level Varibles
-        public int MaxLevels => maxLevels.value;
+    #region Level Varibles
+    public int MaxLevels => maxLevels.value;
 
-        public int CurrentLevel
+    public int CurrentLevel
     {
         get
-            {
+        {
             if (OwningPlayer == null)
-                {
-                    return ZS_UpgradeManager.Currentlevel(OrigPrefab);
-                }
-                else
-                {
-                    return currentLevel;
-                }
+            {
+                return ZS_UpgradeManager.Currentlevel(OrigPrefab);
             }
+            else
+            {
+                return currentLevel;
+            }
+        }
     }
     int ZS_IWeaponBase.Level => CurrentLevel;
     public float UpgradeWindowDistance => upgradeWindowDistance;
@@ -988,10 +983,10 @@ public class ZS_WeaponBase : ZS_Holdableitem, ZS_IWeaponBase,
         var mats = tierMaterials.Length;
         if (mats > 0)
         {
-            int levels = CurrentLevel;
+            int level = CurrentLevel;
             for (int i = 0; i < mats; ++i)
             {
-                tierMaterials[i].SetLevel(levels, this);
+                tierMaterials[i].SetLevel(level, this);
             }
         }
     }
