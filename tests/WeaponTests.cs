@@ -20,7 +20,7 @@ public class WeaponTests
     private ZS_ExampleAddOn AddOn => Weapon.GetComponent<ZS_ExampleAddOn>();
 
     [Fact]
-    public void W1_SpawnFromPrefabLooksUpTheLevelByPrefab()
+    public void SpawnFromPrefabLooksUpTheLevelByPrefab()
     {
         ZS_UpgradeManager.SetLevel(Me, scene.Prefab, 2);
         ZS_WeaponBase weapon = ZS_WeaponBase.InstantiateWeapon(scene.Prefab);
@@ -31,7 +31,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W2_AssignTakesTheOwnersLevel()
+    public void AssignTakesTheOwnersLevel()
     {
         ZS_UpgradeManager.SetLevel(Me, scene.Prefab, 1);
         ZS_UpgradeManager.SetLevel(new PlayerIdentity(7), scene.Prefab, 2);
@@ -41,7 +41,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W3_EquipSetsTheAnimatorAndTellsTheParts()
+    public void EquipSetsTheAnimatorAndTellsTheParts()
     {
         Weapon.OnEquipped();
         Animator animator = scene.Animator;
@@ -57,7 +57,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W4_AShotSpendsAmmoAndDamagesTheZombieItHits()
+    public void AShotSpendsAmmoAndDamagesTheZombieItHits()
     {
         ZS_ZombieController zombie = scene.SpawnZombie();
         Weapon.OnEquipped();
@@ -75,7 +75,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W5_AnEmptyMagazineReloadsByItselfAndDryFiresWhenNothingIsLeft()
+    public void AnEmptyMagazineReloadsByItselfAndDryFiresWhenNothingIsLeft()
     {
         int callbacks = 0;
         Weapon.OnReloadCallback.AddListener(() => callbacks++);
@@ -94,7 +94,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W6_ReloadForceReloadAndCanReload()
+    public void ReloadForceReloadAndCanReload()
     {
         int callbacks = 0;
         Weapon.OnReloadCallback.AddListener(() => callbacks++);
@@ -118,7 +118,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W7_AimDropsFiveSecondsAfterRelease()
+    public void AimDropsFiveSecondsAfterRelease()
     {
         Weapon.OnEquipped();
         Shoot(1);
@@ -130,7 +130,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W8_AnimationStatesReachTheAddOns()
+    public void AnimationStatesReachTheAddOns()
     {
         Weapon.OnEventState_Reload("Unload");
         Weapon.OnEventState_Fire("FireStart");
@@ -140,7 +140,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W9_StatsALevelAndUpgradeCostsRoundedUpOrOutOfReach()
+    public void StatsALevelAndUpgradeCostsRoundedUpOrOutOfReach()
     {
         Assert.Equal((40f, 10, 0.8f, 15f, 70f), (Weapon.GetStat_Damage(1), Weapon.GetStat_MaxAmmo(2), Weapon.GetStat_ReloadSpeed(1), Weapon.GetStat_ShotsPerSecond(2), Weapon.GetStat_Range(2)));
         Assert.Equal(100, Weapon.UpgradeCost());
@@ -150,7 +150,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W10_LevelChangeOfThisPrefabAndOwnerSetsSpeedsAndBlendsTheTint()
+    public void LevelChangeOfThisPrefabAndOwnerSetsSpeedsAndBlendsTheTint()
     {
         Weapon.OnEquipped();
         ZS_UpgradeManager.SetLevel(new PlayerIdentity(7), scene.Prefab, 2);
@@ -167,7 +167,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W11_FireRateModifierIsClampedAndSlowMotionSpeedsTheReload()
+    public void FireRateModifierIsClampedAndSlowMotionSpeedsTheReload()
     {
         Weapon.OnEquipped();
         ((ZS_IWeaponBase)Weapon).FireRateModifier = 5f;
@@ -179,7 +179,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W12_AWeaponIsOfferedOnlyWhenNoSlotHoldsOneOfItsName()
+    public void AWeaponIsOfferedOnlyWhenNoSlotHoldsOneOfItsName()
     {
         Assert.False(scene.Prefab.IsAvailable(scene.Player));
         ZS_ExampleScene.Field(scene.Prefab, "itemName").SetValue(scene.Prefab, "Shotgun");
@@ -187,7 +187,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W13_ConstraintsFollowTheHelpers()
+    public void ConstraintsFollowTheHelpers()
     {
         scene.Frames(1);
         Assert.Equal(new Vector3(0f, 0f, 0.8f), Weapon.GunBarrelConstraintTransform.position);
@@ -198,7 +198,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void W14_BerserkModeAddsDamage()
+    public void BerserkModeAddsDamage()
     {
         ZS_ZombieController zombie = scene.SpawnZombie();
         Weapon.OnEquipped();

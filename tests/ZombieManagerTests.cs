@@ -39,14 +39,14 @@ public class ZombieManagerTests
     }
 
     [Fact]
-    public void Z1_ModelsAreGroupedByType()
+    public void ModelsAreGroupedByType()
     {
         Assert.Equal(new[] { EZombieType.ZombieSpecialSpitter }, Manager.GetZombieTypesThatExist());
         Assert.Equal(new[] { EZombieType.InvalidZombieType, EZombieType.ZombieSpecialSoupex }, Manager.GetZombieTypesNotExist());
     }
 
     [Fact]
-    public void Z2_SpawnFromTypeGivesANetworkedCloneOrNull()
+    public void SpawnFromTypeGivesANetworkedCloneOrNull()
     {
         ZS_ZombieController zombie = ZS_ZombieManagerServer.SpawnZombieFromType(EZombieType.ZombieSpecialSpitter);
         Assert.True(zombie.gameObject.activeSelf && zombie != scene.SpitterModel);
@@ -56,7 +56,7 @@ public class ZombieManagerTests
     }
 
     [Fact]
-    public void Z3_SpawnPositionIsInAnAreaOfThisFloor()
+    public void SpawnPositionIsInAnAreaOfThisFloor()
     {
         Assert.True(ZS_SpawnArea.sSpawnAreas[0].IsWithin(Manager.GetRandomPosition(1, 2f, 100f, 0.5f)));
     }
@@ -99,7 +99,7 @@ public class ZombieManagerTests
     }
 
     [Fact]
-    public void Z4_SpawnedZombieGetsItsHealthAndIsSentToThePlayers()
+    public void SpawnedZombieGetsItsHealthAndIsSentToThePlayers()
     {
         GoOnline(true);
         ZS_ZombieController zombie = ZS_ZombieManagerServer.SpawnZombieFromType(EZombieType.ZombieSpecialSpitter);
@@ -116,7 +116,7 @@ public class ZombieManagerTests
     }
 
     [Fact]
-    public void Z5_AHitPaysCashAndScoreForTheHealthItTook()
+    public void AHitPaysCashAndScoreForTheHealthItTook()
     {
         scene.SpawnZombie();
         scene.Weapon.OnEquipped();
@@ -141,7 +141,7 @@ public class ZombieManagerTests
     }
 
     [Fact]
-    public void Z6_DeathDropsTheRecordSendsTheRemovalPaysTheKillBonusAndCounts()
+    public void DeathDropsTheRecordSendsTheRemovalPaysTheKillBonusAndCounts()
     {
         Skill("skillRewardForZombieKills").SetSkillValue(Me, 0.5f);
         int kills = ZS_GlobalStatsManager.GetStat(ZS_GlobalStatsManager.EStat.EnemyKills), spitters = ZS_GlobalStatsManager.GetStat(ZS_GlobalStatsManager.EStat.SpitterKills);
@@ -159,7 +159,7 @@ public class ZombieManagerTests
     }
 
     [Fact]
-    public void Z7_ALatePlayerIsSentEveryTrackedZombieAndItsHealth()
+    public void ALatePlayerIsSentEveryTrackedZombieAndItsHealth()
     {
         ZS_ZombieController zombie = scene.SpawnZombie();
         scene.SpawnZombie();
@@ -174,7 +174,7 @@ public class ZombieManagerTests
     }
 
     [Fact]
-    public void Z8_MovementGoesOutInBatchesOfTenWithoutTheDeadAndMovesZombies()
+    public void MovementGoesOutInBatchesOfTenWithoutTheDeadAndMovesZombies()
     {
         GoOnline(true);
         var zombies = Enumerable.Range(0, 12).Select(i => scene.SpawnZombie()).ToArray();
