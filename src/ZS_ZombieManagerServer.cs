@@ -555,7 +555,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 
 		public void Add(ZS_InstanceID instanceID, ZS_Vector2 position, float rotation, ZS_Vector2 animationVector)
 		{
-			this.subMessages.Add(MassZombieMovementMessage.SubMessage.GetSubMessage(instanceID, position, rotation, animationVector));
+			this.subMessages.Add(SubMessage.GetSubMessage(instanceID, position, rotation, animationVector));
 		}
 
 		protected override void OnParse(IMessageInterface parser)
@@ -586,11 +586,11 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 				}
 				for (int i = 0; i < count; i++)
 				{
-					this.subMessages.Add(MassZombieMovementMessage.SubMessage.GetSubMessage());
+					this.subMessages.Add(SubMessage.GetSubMessage());
 				}
 				for (int j = 0; j < count; j++)
 				{
-					MassZombieMovementMessage.SubMessage subMessage = this.subMessages[j];
+					SubMessage subMessage = this.subMessages[j];
 					// SubMessage is a struct, so the parsed copy must be stored back into the list
 					// or the read values are lost.
 					subMessage.Parse(parser);
@@ -606,7 +606,7 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			}
 		}
 
-		public List<MassZombieMovementMessage.SubMessage> subMessages = new List<MassZombieMovementMessage.SubMessage>(255);
+		public List<SubMessage> subMessages = new List<SubMessage>(255);
 
 		public struct SubMessage
 		{
@@ -673,9 +673,9 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 			/// for rotation and the two animation axes. Both reading and writing rely on these
 			/// matching.
 			/// </summary>
-			public static MassZombieMovementMessage.SubMessage GetSubMessage()
+			public static SubMessage GetSubMessage()
 			{
-				return new MassZombieMovementMessage.SubMessage
+				return new SubMessage
 				{
 					position = new CompressedVector2(2),
 					rotation = new CompressedFloatRanged(1, 0f, 360f),
@@ -684,9 +684,9 @@ public class ZS_ZombieManagerServer : Singleton<ZS_ZombieManagerServer>, ZS_IOnP
 				};
 			}
 
-			public static MassZombieMovementMessage.SubMessage GetSubMessage(ZS_InstanceID instanceID, ZS_Vector2 position, float rotation, ZS_Vector2 animationVector)
+			public static SubMessage GetSubMessage(ZS_InstanceID instanceID, ZS_Vector2 position, float rotation, ZS_Vector2 animationVector)
 			{
-				MassZombieMovementMessage.SubMessage subMessage = MassZombieMovementMessage.SubMessage.GetSubMessage();
+				SubMessage subMessage = SubMessage.GetSubMessage();
 				subMessage.Set(instanceID, position, rotation, animationVector);
 				return subMessage;
 			}
